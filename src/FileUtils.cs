@@ -226,7 +226,7 @@ public class FileUtils
 						// Each child's totals are summed into this level's totals. With a.txt of
 						// 10 bytes here and a child holding two files of 5 bytes each, the result
 						// is count 3 and size 20.
-						childSize = GetDirectorySize(childDir);
+						childSize = GetDirectorySize(childDir, subFolderCheck, excludeDirPaths);
 						count += childSize[0];
 						totalSize += childSize[1];
 					}

@@ -66,7 +66,7 @@ namespace PeriodicAccess
                 string line;
 
                 // If the same key appears twice, the later line wins because SetValue overwrites.
-                StreamReader reader = new StreamReader(configFilePath , System.Text.Encoding.Default );
+                StreamReader reader = new StreamReader(configFilePath , System.Text.Encoding.UTF8 );
                 while ((line = reader.ReadLine()) != null)
                 {
                     line = line.Trim();
@@ -146,10 +146,14 @@ namespace PeriodicAccess
         {
             try
             {
-                // Only FormatException is caught, so an empty or non-numeric value gives 0.
+                // An empty, non-numeric or out-of-range value gives 0.
                 return int.Parse(GetValue(key));
             }
             catch (FormatException)
+            {
+                return 0;
+            }
+            catch (OverflowException)
             {
                 return 0;
             }
@@ -162,6 +166,10 @@ namespace PeriodicAccess
                 return long.Parse(GetValue(key));
             }
             catch (FormatException)
+            {
+                return 0;
+            }
+            catch (OverflowException)
             {
                 return 0;
             }
@@ -238,6 +246,10 @@ namespace PeriodicAccess
                 }
             }
             catch (System.IO.IOException)
+            {
+                // どうにもできない
+            }
+            catch (UnauthorizedAccessException)
             {
                 // どうにもできない
             }

@@ -137,9 +137,10 @@ namespace PeriodicAccess
                     }
                     catch (System.IO.IOException)
                     {
-                        // After one I/O failure, logging falls back to the console for the rest of
-                        // the run.
+                        // After one I/O failure, this message and the rest of the run's go to the
+                        // console.
                         isFileOut = false;
+                        System.Console.Out.WriteLine(outputText);
                     }
                 }
             }
@@ -161,6 +162,12 @@ namespace PeriodicAccess
             {
                 // (2) スタックトレース クラスのインスタンスを生成する
                 StackFrame f = new StackFrame(2, true);
+                // Frame 2 is Output's caller; when that is a wrapper such as Info, the wrapper's
+                // caller is taken instead.
+                if (f.GetMethod() != null && f.GetMethod().DeclaringType == typeof(Log))
+                {
+                    f = new StackFrame(3, true);
+                }
 
                 // (3) 呼び出し元情報を取得する
                 System.Reflection.MethodBase m = f.GetMethod();

@@ -228,8 +228,13 @@ namespace PeriodicAccess
             DriveConfigSetting(settings);
 
             // A value that does not parse gives 0. Windows Forms Timer.Interval must be greater
-            // than zero.
+            // than zero, so such a value is replaced by the default.
             interval = config.GetIntValue(AppConfig.AccessInterval);
+            if (interval <= 0)
+            {
+                config.RemoveKey(AppConfig.AccessInterval);
+                interval = config.GetIntValue(AppConfig.AccessInterval);
+            }
             writeAccess = config.GetBoolValue(AppConfig.WriteAccess);
 
             switch (interval)

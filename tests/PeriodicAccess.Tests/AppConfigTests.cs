@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using Xunit;
 
 namespace PeriodicAccess.Tests
@@ -57,6 +58,39 @@ namespace PeriodicAccess.Tests
             Assert.Equal(0, config.GetIntValue("Value"));
             Assert.Equal(0L, config.GetLongValue("Value"));
             Assert.Null(config.GetDateTimeValue("Value"));
+        }
+
+        [Fact]
+        public void NonAsciiValueComesBackAsSaved()
+        {
+            // Windows reads with its ANSI code page by default; US-ASCII, Mono's default outside a
+            // UTF-8 locale, stands in for it.
+            FieldInfo defaultEncoding = typeof(Encoding).GetField("defaultEncoding", BindingFlags.NonPublic | BindingFlags.Static);
+            object systemDefault = defaultEncoding.GetValue(null);
+            defaultEncoding.SetValue(null, Encoding.ASCII);
+            try
+            {
+                AppConfig config = Read();
+                config.SetValue(AppConfig.DriveSetting, "/media/ドライブ*");
+                config.SaveConfig();
+                Assert.Equal("/media/ドライブ*", ((AppConfig)Activator.CreateInstance(typeof(AppConfig), true)).GetValue(AppConfig.DriveSetting));
+            }
+            finally
+            {
+                defaultEncoding.SetValue(null, systemDefault);
+            }
+        }
+
+        [Fact]
+        public void IniThatCannotBeWrittenLeavesTheDefaults()
+        {
+            // Even root can't open a folder for writing, as a user can't a file in a read-only folder.
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            configFilePath.SetValue(null, folder);
+            AppConfig config = (AppConfig)Activator.CreateInstance(typeof(AppConfig), true);
+            Directory.Delete(folder);
+            Assert.Equal(60, config.GetIntValue(AppConfig.AccessInterval));
         }
     }
 }

@@ -29,6 +29,8 @@ namespace PeriodicAccess.Tests
         {
             Log.Output("to console", Log.LogLevel.WARN);
             Assert.Matches(@"^\S+ \S+ WARN  \[.+\..+:\d+\] - to console$", output.ToString().TrimEnd());
+            Log.Warn("through a wrapper");
+            Assert.Matches(@"\[LogTests\.Output\w+:\d+\] - through a wrapper", output.ToString());
 
             Log.isFileOut = true;
             Log.logFileName = file;

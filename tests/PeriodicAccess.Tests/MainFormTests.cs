@@ -101,6 +101,14 @@ namespace PeriodicAccess.Tests
             Assert.True(Item("ToolStripMenuItemInterval60").Checked);
             Assert.True(Field<Timer>("timer").Enabled);
             Assert.Equal(60000, Field<Timer>("timer").Interval);
+
+            foreach (string stored in new[] { "x", "99999999999" })
+            {
+                Dispose();
+                Start("", stored, "false");
+                Assert.True(Item("ToolStripMenuItemInterval60").Checked);
+                Assert.Equal(60000, Field<Timer>("timer").Interval);
+            }
         }
 
         [Fact]

@@ -241,7 +241,7 @@ namespace PeriodicAccess
                 {
                     foreach (KeyValuePair<string, string> e in config)
                     {
-                        sw.WriteLine(e.Key + "=" + e.Value);
+                        sw.WriteLine(e.Key + delimiter + e.Value);
                     }
                 }
             }

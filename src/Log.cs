@@ -164,7 +164,7 @@ namespace PeriodicAccess
                 StackFrame f = new StackFrame(2, true);
                 // Frame 2 is Output's caller; when that is a wrapper such as Info, the wrapper's
                 // caller is taken instead.
-                if (f.GetMethod() != null && f.GetMethod().DeclaringType == typeof(Log))
+                if (f.GetMethod()?.DeclaringType == typeof(Log))
                 {
                     f = new StackFrame(3, true);
                 }
